@@ -49,6 +49,12 @@ namespace Elvovan
             if (viewModel != null) viewModel.ConnectionState = stateChangedEventArgs.ConnectionState;
         }
 
+        private async void CurrentBluetoothConnectionOnError(object sender,
+            System.Threading.ThreadExceptionEventArgs threadExceptionEventArgs)
+        {
+            await DisplayAlert("Erreur", threadExceptionEventArgs.Exception.Message, "Ok");
+        }
+
         private void CurrentBluetoothConnectionOnRecived(object sender,
             Plugin.BluetoothClassic.Abstractions.RecivedEventArgs recivedEventArgs)
         {
