@@ -27,18 +27,11 @@ namespace Plugin.BluetoothClassic.Abstractions
         void Connect();
     }
 
-    public class BluetoothDeviceModel
+    public class BluetoothDeviceModel(string name, string address, string streamPath)
     {
-        public BluetoothDeviceModel(string name, string address, string streamPath)
-        {
-            Name = name;
-            Address = address;
-            StreamPath = streamPath;
-        }
-
-        public string Name { get; }
-        public string Address { get; }
-        internal string StreamPath { get; }
+        public string Name => name;
+        public string Address => address;
+        internal string StreamPath => streamPath;
     }
 
     public enum ConnectionState
@@ -93,13 +86,10 @@ namespace Plugin.BluetoothClassic.Abstractions
             new BluetoothManagedConnection(device.StreamPath);
     }
 
-    internal class BluetoothManagedConnection : IBluetoothManagedConnection
+    internal class BluetoothManagedConnection(string streamPath) : IBluetoothManagedConnection
     {
-        private readonly string _streamPath;
         private readonly CancellationTokenSource _disposed = new CancellationTokenSource();
         private EventHandler<RecivedEventArgs> _onRecived;
-
-        public BluetoothManagedConnection(string streamPath) => _streamPath = streamPath;
 
         public event EventHandler<StateChangedEventArgs> OnStateChanged;
         public event EventHandler<ThreadExceptionEventArgs> OnError;
@@ -117,7 +107,7 @@ namespace Plugin.BluetoothClassic.Abstractions
 
         public void Connect()
         {
-            if (!File.Exists(_streamPath)) throw new BluetoothConnectionException("The device does not answer.");
+            if (!File.Exists(streamPath)) throw new BluetoothConnectionException("The device does not answer.");
         }
 
         public void Dispose()
@@ -132,13 +122,13 @@ namespace Plugin.BluetoothClassic.Abstractions
             OnStateChanged?.Invoke(this, new StateChangedEventArgs(ConnectionState.Connected));
             try
             {
-                using var stream = new FileStream(_streamPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
+                using var stream = new FileStream(streamPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
                 var buffer = new byte[1024];
                 while (!_disposed.IsCancellationRequested)
                 {
                     var count = stream.Read(buffer, 0, buffer.Length);
                     if (count > 0) _onRecived?.Invoke(this, new RecivedEventArgs(buffer[..count]));
-                    else if (!File.Exists(_streamPath)) throw new IOException("The connection to the device is lost.");
+                    else if (!File.Exists(streamPath)) throw new IOException("The connection to the device is lost.");
                     else Thread.Sleep(100);
                 }
             }

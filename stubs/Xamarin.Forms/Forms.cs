@@ -36,21 +36,9 @@ namespace Xamarin.Forms
         }
     }
 
-    internal class Binding
+    internal class Binding(object target, PropertyInfo property, string path, string stringFormat)
     {
-        private readonly object _target;
-        private readonly PropertyInfo _property;
-        private readonly string _path;
-        private readonly string _stringFormat;
         private INotifyPropertyChanged _source;
-
-        public Binding(object target, PropertyInfo property, string path, string stringFormat)
-        {
-            _target = target;
-            _property = property;
-            _path = path;
-            _stringFormat = stringFormat;
-        }
 
         public void Apply(object source)
         {
@@ -62,15 +50,15 @@ namespace Xamarin.Forms
 
         private void SourcePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == _path) Update(sender);
+            if (e.PropertyName == path) Update(sender);
         }
 
         private void Update(object source)
         {
-            var value = source?.GetType().GetProperty(_path)?.GetValue(source);
-            if (_stringFormat != null) value = string.Format(_stringFormat, value);
-            else if (_property.PropertyType == typeof(string)) value = value?.ToString();
-            _property.SetValue(_target, value);
+            var value = source?.GetType().GetProperty(path)?.GetValue(source);
+            if (stringFormat != null) value = string.Format(stringFormat, value);
+            else if (property.PropertyType == typeof(string)) value = value?.ToString();
+            property.SetValue(target, value);
         }
     }
 
