@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Globalization;
 using Elvovan.ViewModel;
@@ -21,7 +20,6 @@ namespace Elvovan
         public HeartPage()
         {
             InitializeComponent();
-            var viewModel = (HeartViewModel) BindingContext;
             if (App.CurrentBluetoothConnection != null)
             {
                 App.CurrentBluetoothConnection.OnStateChanged += CurrentBluetoothConnectionOnStateChanged;
@@ -43,7 +41,7 @@ namespace Elvovan
         }
 
         private void CurrentBluetoothConnectionOnStateChanged(object sender,
-            Plugin.BluetoothClassic.Abstractions.StateChangedEventArgs stateChangedEventArgs)
+            StateChangedEventArgs stateChangedEventArgs)
         {
             var viewModel = (HeartViewModel) BindingContext;
             if (viewModel != null) viewModel.ConnectionState = stateChangedEventArgs.ConnectionState;
@@ -56,7 +54,7 @@ namespace Elvovan
         }
 
         private void CurrentBluetoothConnectionOnRecived(object sender,
-            Plugin.BluetoothClassic.Abstractions.RecivedEventArgs recivedEventArgs)
+            RecivedEventArgs recivedEventArgs)
         {
             var viewModel = (HeartViewModel) BindingContext;
             if (viewModel != null)
@@ -64,8 +62,7 @@ namespace Elvovan
                 viewModel.SetReciving();
                 for (var i = 0; i < recivedEventArgs.Buffer.Length; i++)
                 {
-                    var element = recivedEventArgs.Buffer.ToArray()[i];
-                    _globalBuffer.Add(element);
+                    _globalBuffer.Add(recivedEventArgs.Buffer.ToArray()[i]);
                 }
 
                 if (_globalBuffer.Count > 3 && _globalBuffer.Count >= _globalBuffer[2]) ParseGlobalBuffer();
@@ -107,8 +104,7 @@ namespace Elvovan
 
             for (var i = 0; i < lengthMessage; i++)
             {
-                var currentIndex = offset + i;
-                bufferToParse.Add(_globalBuffer[currentIndex]);
+                bufferToParse.Add(_globalBuffer[offset + i]);
             }
 
             var flowLeft = int.Parse(BitConverter.ToString(new[] {bufferToParse[5], bufferToParse[4]}).Replace("-", ""),
