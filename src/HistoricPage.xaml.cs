@@ -1,12 +1,14 @@
 using System.Linq;
+using Microcharts;
+using Xamarin.Forms;
 
 namespace Elvovan {
     
-    public partial class HistoricPage : global::Xamarin.Forms.ContentPage {
+    public partial class HistoricPage : ContentPage {
         
         public HistoricPage() {
-            this.InitializeComponent();
-            var chartEntriesLeftFlow = new global::Microcharts.ChartEntry[HeartPage.FlowsLeft.Count];
+            InitializeComponent();
+            var chartEntriesLeftFlow = new ChartEntry[HeartPage.FlowsLeft.Count];
 			var countLeftFlow = 0f;
 			for (var i = 0; i < HeartPage.FlowsLeft.Count; i++)
             {
@@ -20,16 +22,16 @@ namespace Elvovan {
                 {
                     countLeftFlowStr = string.Empty;
                 }
-				chartEntriesLeftFlow[i] = new global::Microcharts.ChartEntry(HeartPage.FlowsLeft.ElementAt(i))
+				chartEntriesLeftFlow[i] = new ChartEntry(HeartPage.FlowsLeft.ElementAt(i))
 				{
 					Label = " ",
 					ValueLabel = countLeftFlowStr,
 					Color = SkiaSharp.SKColor.Parse("#1A2C80")
 				};
 			}
-			chartViewFlowLeft.Chart = new global::Microcharts.LineChart { Entries = chartEntriesLeftFlow };
+			chartViewFlowLeft.Chart = new LineChart { Entries = chartEntriesLeftFlow };
 
-			var chartEntriesRightFlow = new global::Microcharts.ChartEntry[HeartPage.FlowsRight.Count];
+			var chartEntriesRightFlow = new ChartEntry[HeartPage.FlowsRight.Count];
 			var countRightFlow = 0f;
 			for (var i = 0; i < HeartPage.FlowsRight.Count; i++)
 			{
@@ -43,38 +45,38 @@ namespace Elvovan {
 				{
 					countRightFlowStr = string.Empty;
 				}
-				chartEntriesRightFlow[i] = new global::Microcharts.ChartEntry(HeartPage.FlowsRight.ElementAt(i))
+				chartEntriesRightFlow[i] = new ChartEntry(HeartPage.FlowsRight.ElementAt(i))
 				{
 					Label = " ",
 					ValueLabel = countRightFlowStr,
 					Color = SkiaSharp.SKColor.Parse("#1A2C80")
 				};
 			}
-			chartViewFlowRight.Chart = new global::Microcharts.LineChart { Entries = chartEntriesRightFlow };
+			chartViewFlowRight.Chart = new LineChart { Entries = chartEntriesRightFlow };
 
-			var chartEntriesFrequences = new global::Microcharts.ChartEntry[HeartPage.Frequences.Count];
+			var chartEntriesFrequences = new ChartEntry[HeartPage.Frequences.Count];
 			var countFrequences = 0;
 			for (var i = 0; i < HeartPage.Frequences.Count; i++)
 			{
-                string countDeviceFlowStr;
+                string countFrequencesStr;
 				if (countFrequences == 0 || countFrequences != HeartPage.Frequences.ElementAt(i))
 				{
 					countFrequences = HeartPage.Frequences.ElementAt(i);
-					countDeviceFlowStr = countFrequences.ToString();
+					countFrequencesStr = countFrequences.ToString();
 				}
 				else
 				{
-					countDeviceFlowStr = string.Empty;
+					countFrequencesStr = string.Empty;
 				}
-				chartEntriesFrequences[i] = new global::Microcharts.ChartEntry(HeartPage.Frequences.ElementAt(i))
+				chartEntriesFrequences[i] = new ChartEntry(HeartPage.Frequences.ElementAt(i))
 				{
 					Label = " ",
-					ValueLabel = countDeviceFlowStr,
+					ValueLabel = countFrequencesStr,
 					ValueLabelColor = SkiaSharp.SKColor.Parse("#000000"),
 					Color = SkiaSharp.SKColor.Parse("#1A2C80")
 				};
 			}
-			chartViewFrequence.Chart = new global::Microcharts.LineChart { Entries = chartEntriesFrequences };
+			chartViewFrequence.Chart = new LineChart { Entries = chartEntriesFrequences };
         }
     }
 }
